@@ -73,6 +73,7 @@ namespace BackEnd.Tests
 
                 AssertInOrder(sql.ToString(),
                     "DROP TABLE [dbo].[Main_Directories_Users]",
+                    "ALTER TABLE [dbo].[TvShow_Episodes] ADD [FileLocation] VARCHAR(MAX)",
                     "DROP TABLE [dbo].[TvShow_Directories]",
                     "CREATE TABLE [dbo].[TvShow_Directories] ([Id] INT NOT NULL IDENTITY(1,1), [TypeId] INT NOT NULL, [Location] VARCHAR(MAX) NOT NULL,",
                     "DROP TABLE [dbo].[Setup_WizardInfo]");

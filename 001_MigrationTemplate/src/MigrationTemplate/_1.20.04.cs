@@ -9,6 +9,7 @@ namespace MigrationTemplate.Release1_20.Step04
     {
         public override void Down()
         {
+            Create.Column("FileLocation").OnTable("TvShow_Episodes").AsCustom("VARCHAR(MAX)").Nullable();
             Delete.Table("TvShow_Directories");
             Create.Table("TvShow_Directories")
               .WithColumn("Id").AsInt32().Identity().PrimaryKey()
